@@ -1,0 +1,5 @@
+public enum AchievementType
+{
+    facebook_sendlife,
+    facebook_share
+}

@@ -1,0 +1,5 @@
+public class CostumeInfo
+{
+    public string goodId;
+    public int seedsCount;
+}

@@ -1,0 +1,9 @@
+public enum FBMessageType
+{
+    NA,
+    SL,
+    AL,
+    SI,
+    AU,
+    SU
+}

@@ -1,0 +1,6 @@
+public enum FriendType
+{
+    ME,
+    GAMEFRIEND,
+    NPC
+}
