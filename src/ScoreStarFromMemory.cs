@@ -5,7 +5,7 @@ public static class ScoreStarFromMemory
     /// </summary>
     public static int HowManyStars(int level, bool flag)
     {
-        if(!Level.all.ContainsKey(level) || !ProfileAssistant.main.local_profile.score.ContainsKey(level))
+        if(!ProfileAssistant.main.local_profile.score.ContainsKey(level))
             return 0;
 
         var best = ProfileAssistant.main.local_profile.score[level];

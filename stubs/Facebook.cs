@@ -119,7 +119,6 @@ namespace Facebook.Unity
             {
                 var granted = (AccessToken.CurrentAccessToken?.Permissions ?? new string[0]).Union(permissions).ToList();
                 AccessToken.CurrentAccessToken = new AccessToken { UserId = (string)me["id"], Permissions = granted };
-                result.ResultDictionary = new Dictionary<string, object> { ["user_id"] = me["id"] };
             }
             Dialog("login " + string.Join(",", permissions), () => callback?.Invoke(result));
         }
