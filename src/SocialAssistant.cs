@@ -543,16 +543,19 @@ public class SocialAssistant : MonoBehaviour
                         string scores = (string)info["Scores"];
                         if(!string.IsNullOrEmpty(scores))
                         {
+                            user.Scores.TryGetValue(0, out int current);
+                            user.Scores.TryGetValue(-1, out int last);
                             var scoreDict = Json.Deserialize(scores) as Dictionary<string, object>;
                             foreach(var pair in scoreDict)
                             {
                                 user.Scores[Convert.ToInt32(pair.Key)] = Convert.ToInt32(pair.Value);
                             }
 
-                            // Tournament slots are reset after the level scores are copied.
+                            // Tournament slots are reset after the level scores are copied, but
+                            // keep what CBRequestTournamentData placed if its answer came first.
                             // Tournament values are written only by CBRequestTournamentData.
-                            user.Scores[0] = 0;
-                            user.Scores[-1] = 0;
+                            user.Scores[0] = current;
+                            user.Scores[-1] = last;
 
                             Debug.Log("friends [" + fbid + "].scores = " + scores);
                         }
@@ -713,6 +716,14 @@ public class SocialAssistant : MonoBehaviour
                         // failure assignment that follows.
                         ServerAssistant.main.InsertMessageBox(sendMsgs, delegate(string e, string d)
                         {
+                            // A failed insert stored no message, so it counts as failed and
+                            // nothing is charged.
+                            if(!string.IsNullOrEmpty(e))
+                            {
+                                isRequestProc = true;
+                                return;
+                            }
+
                             CBInsertMessageBox(msgType, resTo);
                             isRequestProc = true;
                             success = true;
@@ -875,16 +886,19 @@ public class SocialAssistant : MonoBehaviour
     }
 
     /// <summary>
-    /// Scans from the local player's place toward lower scores for the first game friend.
+    /// Scans from the local player's place toward lower scores for the first game friend. Null when
+    /// the local player has no score on that level.
     /// </summary>
     public string GetBeatScoreFriend(int level)
     {
         var scores = GetRankScoreList(level);
         var me = GetFbId();
         var idx = scores.IndexOf(me);
+        if(idx < 0)
+            return null;
         for(int i = idx; i < scores.Count; ++i)
         {
-            if(fbusers[scores[i]].friendtype == FriendType.GAMEFRIEND)
+            if(fbusers.TryGetValue(scores[i], out var info) && info.friendtype == FriendType.GAMEFRIEND)
                 return scores[i];
         }
         return null;

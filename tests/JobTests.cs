@@ -179,6 +179,12 @@ public class JobTests : GameTest
         Assert.Equal(2, Sent("SI").Count);
         Assert.All(Sent("SI"), r => Assert.Equal("{\"goodId\":\"hat\"}", r["Message"]));
         Assert.Equal(80, Profile.seeds);
+
+        // A failed insert stores nothing and charges nothing.
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Assert.False(Request(social.FBSendGift, new List<string> { "1002" }));
+        Assert.Equal(2, Sent("SI").Count);
+        Assert.Equal(80, Profile.seeds);
     }
 
     [Fact]
@@ -202,6 +208,7 @@ public class JobTests : GameTest
         Assert.Equal(ranks.IndexOf("1001") + 1, social.GetScoreRank("1001", 1));
         Assert.Equal(9999, social.GetScoreRank("1001", 5));
         Assert.Equal("1003", social.GetBeatScoreFriend(1));
+        Assert.Null(social.GetBeatScoreFriend(5));
         Assert.True(social.IsBeatableScore(1));
         Assert.False(social.IsBeatableScore(5));
     }

@@ -35,6 +35,12 @@ public class RuleTests : GameTest
         Assert.Equal(500, social.gameusers["1003"].Scores[1]);
         Assert.Equal(0, social.gameusers["1003"].Scores[0]);
         Assert.Same(social.fbusers["1002"], social.gameusers["1002"].fbUser);
+
+        // The friends' data answering after the tournament scores keeps them.
+        ServerAssistant.main.ReadFriendGameInfo((ServerAssistant.OnResponse)Delegate.CreateDelegate(typeof(ServerAssistant.OnResponse), social, "CBRequestFriendsData"));
+        Run();
+        Assert.Equal(5000, social.gameusers["1002"].Scores[0]);
+        Assert.Equal(4200, social.gameusers["1003"].Scores[-1]);
     }
 
     [Fact]
