@@ -350,7 +350,7 @@ public class SocialAssistant : MonoBehaviour
 
         if(FB.IsLoggedIn && Utils.IsNetwrokAvailable())
         {
-            Debug.Log(TAG + "FBRequestInvitableFriends Start...");
+            Debug.Log(TAG + "FBRequestMyData Start...");
 
             bool isprocess = true;
             var param = string.Format("me?fields=name,email,picture.width({0}).height({1})", picture_width, picture_height);
@@ -400,7 +400,7 @@ public class SocialAssistant : MonoBehaviour
 
     private IEnumerator OnFBRequestFriendInfo(string param, FriendType friendtype)
     {
-        Debug.Log(TAG + "FBRequestUserInfo Start... param = " + param);
+        Debug.Log(TAG + "FBRequestFriendInfo Start... param = " + param);
 
         if(FB.IsLoggedIn == false || Utils.IsNetwrokAvailable() == false)
             yield break;
@@ -1129,7 +1129,7 @@ public class SocialAssistant : MonoBehaviour
     /// </summary>
     private bool OnFBGraphPost(string param, Dictionary<string, string> formData, OnComplete invoke = null)
     {
-        if(IsContainPublicAction())
+        if(IsContainPublishAction())
         {
             // Counted when the post is sent, whatever the Graph result.
             AchievementsAssistant.main.RegisterEvent(AchievementType.facebook_share, 1);
@@ -1147,7 +1147,7 @@ public class SocialAssistant : MonoBehaviour
         }
     }
 	
-	private bool IsContainPublicAction()
+	private bool IsContainPublishAction()
     {
         if(FB.IsLoggedIn == false)
             return false;
