@@ -228,15 +228,13 @@ public class SocialAssistant : MonoBehaviour
         fbusers.Clear();
         gameusers.Clear();
 
-        var cr_mydata = StartCoroutine(FBRequestMyData());
-        yield return cr_mydata;
+        yield return StartCoroutine(FBRequestMyData());
 
         if(FB.IsLoggedIn && AccessToken.CurrentAccessToken.Permissions.Contains("user_friends"))
         {
             // Example query: /me/friends?fields=id,name,picture.width(64).height(64)&limit=50.
             var param = string.Format("/me/friends?fields=id,name,picture.width({0}).height({1})&limit={2}", picture_width, picture_height, max_size_friends);
-            var cr_fbfriends = FBRequestFriendInfo(param, FriendType.GAMEFRIEND);
-            yield return cr_fbfriends;
+            yield return FBRequestFriendInfo(param, FriendType.GAMEFRIEND);
         }
 
         // All three server reads start before any is awaited, so they run side by side.
@@ -1053,7 +1051,7 @@ public class SocialAssistant : MonoBehaviour
 
         postdata["og:type"] = "games.victory";
         postdata["og:title"] = "Level " + curlevel;
-        postdata["og:image"] = string.Format("https://fb.example/og/macaronpop/beatscore.png");
+        postdata["og:image"] = "https://fb.example/og/macaronpop/beatscore.png";
         postdata["fb:app_id"] = FB.AppId;
         postdata["og:description"] = string.Format("I just passed {0}'s score.", name);
 
