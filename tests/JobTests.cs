@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// One test a job of shared/JOBS.md, in its order.
+/// One test for each thing the social side does, in the order a player meets them.
 /// </summary>
 public class JobTests : GameTest
 {
